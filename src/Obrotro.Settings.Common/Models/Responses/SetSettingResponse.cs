@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace ZaltaTor.Models.Responses
+namespace Obrotro.Settings.Common.Models.Responses
 {
     /// <summary>
     /// Response for setSetting operation
@@ -8,7 +8,7 @@ namespace ZaltaTor.Models.Responses
     public class SetSettingResponse : BaseResponse
     {
         /// <summary>
-        /// Same data type as GetSettingResponse, so both serialise to the same shape.
+        /// Same data type as SettingResponse, so both serialise to the same shape.
         /// </summary>
         [JsonProperty("data")]
         public SettingData? Data { get; set; }

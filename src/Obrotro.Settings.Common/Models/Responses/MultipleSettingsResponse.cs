@@ -1,21 +1,21 @@
 using Newtonsoft.Json;
 using System;
 
-namespace ZaltaTor.Models.Responses
+namespace Obrotro.Settings.Common.Models.Responses
 {
     /// <summary>
     /// Response for getSettings operation
     /// </summary>
-    public class GetSettingsResponse : BaseResponse
+    public class MultipleSettingsResponse : BaseResponse
     {
         [JsonProperty("data")]
-        public GetSettingsData? Data { get; set; }
+        public SettingsCollectionData? Data { get; set; }
     }
 
     /// <summary>
     /// Data structure for getSettings response
     /// </summary>
-    public class GetSettingsData
+    public class SettingsCollectionData
     {
         /// <summary>
         /// The caller sets these counts; they are not computed from Settings.

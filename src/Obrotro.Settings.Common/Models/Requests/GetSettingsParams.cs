@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 
-namespace ZaltaTor.Models.Requests
+namespace Obrotro.Settings.Common.Models.Requests
 {
     /// <summary>
     /// Individual setting item

@@ -1,7 +1,7 @@
-using ZaltaTor.Models.System;
+using Obrotro.Settings.Common.Models.System;
 using Newtonsoft.Json;
 
-namespace ZaltaTor.Models.Responses
+namespace Obrotro.Settings.Common.Models.Responses
 {
     /// <summary>
     /// Response for initialize operation

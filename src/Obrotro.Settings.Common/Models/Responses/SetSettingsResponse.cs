@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace ZaltaTor.Models.Responses
+namespace Obrotro.Settings.Common.Models.Responses
 {
     /// <summary>
     /// Response for setSettings operation
@@ -8,9 +8,9 @@ namespace ZaltaTor.Models.Responses
     public class SetSettingsResponse : BaseResponse
     {
         /// <summary>
-        /// Reuses GetSettingsData, including its processed and success counts, for batch writes.
+        /// Reuses SettingsCollectionData, including its processed and success counts, for batch writes.
         /// </summary>
         [JsonProperty("data")]
-        public GetSettingsData? Data { get; set; }
+        public SettingsCollectionData? Data { get; set; }
     }
 }

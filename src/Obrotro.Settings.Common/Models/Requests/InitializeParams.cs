@@ -1,7 +1,7 @@
-using ZaltaTor.Models.System;
+using Obrotro.Settings.Common.Models.System;
 using Newtonsoft.Json;
 
-namespace ZaltaTor.Models.Requests
+namespace Obrotro.Settings.Common.Models.Requests
 {
     /// <summary>
     /// Parameters for initialize operation
@@ -19,5 +19,17 @@ namespace ZaltaTor.Models.Requests
         /// </summary>
         [JsonProperty("settingsEntrypoint")]
         public string? SettingsEntrypoint { get; set; }
+
+        /// <summary>
+        /// UI culture name of the host, for example "en-US".
+        /// </summary>
+        [JsonProperty("language")]
+        public string? Language { get; set; }
+
+        /// <summary>
+        /// Category the page opens on; null when the command line names none.
+        /// </summary>
+        [JsonProperty("selectedCategory")]
+        public string? SelectedCategory { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace ZaltaTor.Models.System
+namespace Obrotro.Settings.Common.Models.System
 {
     /// <summary>
     /// System information for the workspace app

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace ZaltaTor.Models.Requests
+namespace Obrotro.Settings.Common.Models.Requests
 {
     /// <summary>
     /// Parameters for getSetting operation

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 
-namespace ZaltaTor.Models.Responses
+namespace Obrotro.Settings.Common.Models.Responses
 {
     /// <summary>
     /// Base response class for all API responses
@@ -23,6 +23,16 @@ namespace ZaltaTor.Models.Responses
         /// </summary>
         [JsonProperty("timestamp")]
         public string Timestamp { get; set; } = DateTimeOffset.UtcNow.ToString("O");
+
+        /// <summary>
+        /// Marks the response as failed (Status 1) with the given error code and description.
+        /// </summary>
+        protected void SetError(string errorCode, string message, object? details = null)
+        {
+            Status = 1;
+            Message = message;
+            Error = new ErrorDetails { ErrorCode = errorCode, ErrorDescription = message, Details = details };
+        }
     }
 
     /// <summary>

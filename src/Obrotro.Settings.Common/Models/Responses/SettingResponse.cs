@@ -1,11 +1,11 @@
 using Newtonsoft.Json;
 
-namespace ZaltaTor.Models.Responses
+namespace Obrotro.Settings.Common.Models.Responses
 {
     /// <summary>
     /// Response for getSetting operation
     /// </summary>
-    public class GetSettingResponse : BaseResponse
+    public class SettingResponse : BaseResponse
     {
         [JsonProperty("data")]
         public SettingData? Data { get; set; }
