@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Citrix.Settings.Common.Models;
+using Obrotro.Settings.Common.Models;
 using Microsoft.Web.WebView2.Wpf;
 
 namespace ZaltaTor.Bridge;

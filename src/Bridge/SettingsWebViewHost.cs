@@ -10,7 +10,7 @@ using ZaltaTor.Helpers;
 using ZaltaTor.Services;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using Citrix.Settings.Common.Models;
+using Obrotro.Settings.Common.Models;
 
 namespace ZaltaTor.Bridge
 {

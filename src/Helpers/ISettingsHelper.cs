@@ -1,4 +1,4 @@
-using Citrix.Settings.Common.Models.System;
+using Obrotro.Settings.Common.Models.System;
 
 namespace ZaltaTor.Helpers;
 

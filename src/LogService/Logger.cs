@@ -1,5 +1,5 @@
-using Citrix.Settings.Common.Logging;
-using Citrix.Settings.Common.Models;
+using Obrotro.Settings.Common.Logging;
+using Obrotro.Settings.Common.Models;
 using ZaltaTor.Helpers;
 using log4net;
 using log4net.Config;

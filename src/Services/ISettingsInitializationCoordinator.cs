@@ -1,4 +1,4 @@
-using Citrix.Settings.Common.Models;
+using Obrotro.Settings.Common.Models;
 using ZaltaTor.Bridge;
 
 namespace ZaltaTor.Services;

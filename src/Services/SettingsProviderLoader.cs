@@ -6,8 +6,8 @@ using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading;
 using System.Threading.Tasks;
-using Citrix.Settings.Common.Services;
-using Citrix.Settings.Common.SettingsProvider;
+using Obrotro.Settings.Common.Services;
+using Obrotro.Settings.Common.SettingsProvider;
 using ZaltaTor.Configuration;
 using ZaltaTor.LogService;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Citrix.Settings.Common.Models;
+using Obrotro.Settings.Common.Models;
 using ZaltaTor.Helpers;
 using ZaltaTor.LogService;
 

@@ -1,4 +1,4 @@
-using Citrix.Settings.Common.Services;
+using Obrotro.Settings.Common.Services;
 using System;
 using System.IO;
 using System.Windows;
