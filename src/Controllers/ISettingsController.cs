@@ -20,7 +20,7 @@ public interface ISettingsController
     /// </summary>
     /// <param name="parameters">Initialization parameters</param>
     /// <returns>Initialize response</returns>
-    Task<InitializeResponse> InitializeAsync(InitializeParams parameters);
+    Task<InitializeResponse> InitializeAsync(InitializeParams? parameters);
     
     /// <summary>
     /// Gets a single setting by key.

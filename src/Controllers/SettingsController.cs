@@ -55,7 +55,7 @@ public class SettingsController : ISettingsController
     /// <summary>
     /// Initializes the settings controller with the provided parameters.
     /// </summary>
-    public async Task<InitializeResponse> InitializeAsync(InitializeParams parameters)
+    public async Task<InitializeResponse> InitializeAsync(InitializeParams? parameters)
     {
         try
         {
