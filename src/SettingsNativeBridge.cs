@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -50,7 +50,7 @@ namespace ZaltaTor.Telemetry
             return false;
         }
 
-        public void LogEvent(string action, AnalyticsProperty[]? props, int samplingRate, ConfigParams? config)
+        public void LogEvent(string action, AnalyticsProperty[]? props, int samplingRate, ConfigParams config)
         {
             try
             {
