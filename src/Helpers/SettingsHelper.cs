@@ -1,5 +1,5 @@
 using System.IO;
-using System.Reflection;
+using System.Diagnostics;
 using Obrotro.Settings.Common.Models;
 using Obrotro.Settings.Common.Models.System;
 using ZaltaTor.Configuration;
@@ -8,7 +8,7 @@ using ZaltaTor.LogService;
 namespace ZaltaTor.Helpers;
 
 /// <summary>
-/// Platform and application information, read from this assembly's own attributes, and the
+/// Platform and application information, read from this assembly's own version, and the
 /// settings window title.
 /// </summary>
 public class SettingsHelper : ISettingsHelper
@@ -54,35 +54,28 @@ public class SettingsHelper : ISettingsHelper
     public string GetPlatform() => "Windows";
 
     /// <summary>
-    /// Version from the assembly's version attributes; release, year and third-party notices URL
-    /// from its AssemblyMetadata attributes of those names. A field the assembly does not state
-    /// stays empty.
+    /// Only the version is stated by the assembly; release, year and third-party notices URL stay
+    /// empty.
     /// </summary>
     public SystemInfo GetSystemInfo()
     {
-        var assembly = typeof(SettingsHelper).Assembly;
-        string Metadata(string key) => assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
-            .FirstOrDefault(attribute => attribute.Key == key)?.Value ?? string.Empty;
-
-        return new SystemInfo
-        {
-            Version = GetAppVersion(),
-            Release = Metadata("Release"),
-            Year = Metadata("Year"),
-            ThirdPartyNoticesUrl = Metadata("ThirdPartyNoticesUrl")
-        };
+        return new SystemInfo { Version = GetAppVersion() };
     }
 
     /// <summary>
-    /// The informational version without its source-revision suffix, else the assembly version.
+    /// The assembly's product (informational) version without its source-revision suffix. It is
+    /// read from the file's version resource: reflecting over the assembly's attributes would load
+    /// the WPF assemblies that some of them come from.
     /// </summary>
     public string GetAppVersion()
     {
         var assembly = typeof(SettingsHelper).Assembly;
-        var informational = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
-        if (!string.IsNullOrEmpty(informational))
+        var productVersion = string.IsNullOrEmpty(assembly.Location)
+            ? null
+            : FileVersionInfo.GetVersionInfo(assembly.Location).ProductVersion;
+        if (!string.IsNullOrEmpty(productVersion))
         {
-            return informational.Split('+')[0];
+            return productVersion.Split('+')[0];
         }
         return assembly.GetName().Version?.ToString() ?? string.Empty;
     }
