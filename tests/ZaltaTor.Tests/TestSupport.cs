@@ -23,6 +23,8 @@ namespace ZaltaTor.Tests
         [ModuleInitializer]
         internal static void RedirectLocalApplicationData()
         {
+            // GetFolderPath answers an empty path for a folder that does not exist.
+            Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
         }
 
