@@ -4,11 +4,15 @@
 //   Promise of the parsed response, paired with its native reply by request id; writeTrace; ready;
 // - the host calls settingsNative.initialize, the on*Complete replies and refreshSetting;
 // - the page sets settingsNative.onInitialize(params) and settingsNative.onRefresh(settingKey).
+// The host answers requests only once the initialize handshake has marked its controller
+// initialized, so the page's requests are held until the answer to initialize has reached it.
 (function () {
     'use strict';
 
     var pending = {};
     var nextId = 1;
+    var markAnswered;
+    var answered = new Promise(function (resolve) { markAnswered = resolve; });
 
     function bridge() {
         return window.chrome.webview.hostObjects.bridge;
@@ -19,7 +23,9 @@
         var id = method + '-' + (nextId++);
         return new Promise(function (resolve, reject) {
             pending[id] = resolve;
-            Promise.resolve(bridge()[method](id, JSON.stringify(params))).catch(function (error) {
+            answered.then(function () {
+                return bridge()[method](id, JSON.stringify(params));
+            }).catch(function (error) {
                 delete pending[id];
                 reject(error);
             });
@@ -80,7 +86,8 @@
         // or 1 with the reason when the hook throws or its Promise fails.
         initialize: function (id, paramsJson) {
             function answer(status, message) {
-                bridge().onInitializeComplete(id, JSON.stringify({ status: status, message: message }));
+                Promise.resolve(bridge().onInitializeComplete(id, JSON.stringify({ status: status, message: message })))
+                    .then(markAnswered, markAnswered);
             }
             try {
                 var params = JSON.parse(paramsJson);
