@@ -47,6 +47,20 @@ namespace ZaltaTor.Tests
         }
 
         [Fact]
+        public void BridgeScriptIsEmbeddedWithEveryCallbackTheHostCalls()
+        {
+            using var stream = typeof(SettingsWebViewHost).Assembly.GetManifestResourceStream("ZaltaTor.Bridge.settingsNativeBridge.js");
+            var script = new StreamReader(stream!).ReadToEnd();
+
+            foreach (var callback in new[] { "initialize", "onGetSettingComplete", "onGetSettingsComplete", "onSetSettingComplete", "onSetSettingsComplete", "refreshSetting" })
+            {
+                Assert.Contains(callback + ":", script);
+            }
+            Assert.Contains("window.settingsNative = settingsNative", script);
+            Assert.Contains("type: 'settingsNativeBridgeReady'", script);
+        }
+
+        [Fact]
         public void WriteTraceLogsByLevel()
         {
             var container = TestHost.Configure();
