@@ -37,7 +37,6 @@ namespace ZaltaTor
         public static CommandLineParser Parse(string[] args)
         {
             var result = new CommandLineParser();
-            args ??= Array.Empty<string>();
 
             var first = args.Length > 0 ? args[0] : null;
             // Only a constant name counts; Enum.TryParse would also take a number.
