@@ -299,9 +299,8 @@ public class SettingsController : ISettingsController
             // Validate all settings first
             foreach (var setting in parameters.Settings)
             {
-                // The batch path validates the untrimmed key, while the save below uses the
-                // trimmed key.
-                var (isValid, errorMessage) = ValidateSetting(setting.SettingKey, setting.SettingValue);
+                // Validation runs on the trimmed key, the one the save below uses.
+                var (isValid, errorMessage) = ValidateSetting(setting.SettingKey?.Trim() ?? string.Empty, setting.SettingValue);
                 if (!isValid)
                 {
                     errors.Add($"{setting.SettingKey}: {errorMessage}");
@@ -321,12 +320,18 @@ public class SettingsController : ISettingsController
                 if (setResponse.Status != 0)
                 {
                     Logger.Instance.Error($"Failed to save setting {settingKey}: {setResponse.Message}");
-                    // A failed save is logged and skipped, and the method still returns Status 0
-                    // with "All settings saved successfully".
+                    // A failed save is collected and the rest of the batch is still saved; the
+                    // caller then gets an error naming the settings that were not saved.
+                    errors.Add($"{settingKey}: {setResponse.Message}");
                     continue;
                 }
 
                 TryTrackSetSetting(settingKey, setting.SettingValue);
+            }
+
+            if (errors.Any())
+            {
+                return new MultipleInternalErrorResponse("Failed to save settings: " + string.Join(", ", errors));
             }
 
             return new MultipleSettingsResponse

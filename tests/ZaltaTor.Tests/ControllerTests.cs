@@ -76,14 +76,20 @@ namespace ZaltaTor.Tests
             Assert.Equal("INTERNAL_ERROR", (await Get(failing, "owned")).Error!.ErrorCode);
             var setFailure = await Set(failing, "owned", 1);
             Assert.Equal((1, "disk full"), (setFailure.Status, setFailure.Message));
+            var batchFailure = await failing.SetSettingsAsync(new SetSettingsParams { Settings = new[] { new SetSettingParams { SettingKey = "owned", SettingValue = 1 } } });
+            Assert.Equal((1, "INTERNAL_ERROR"), (batchFailure.Status, batchFailure.Error!.ErrorCode));
+            Assert.Contains("owned", batchFailure.Message);
         }
 
         [Fact]
         public async Task ReservedPrefixIsRefused()
         {
-            var response = await Set(InitializedController(), " System.flag", true);
+            var controller = InitializedController();
+            var response = await Set(controller, " System.flag", true);
+            var batch = await controller.SetSettingsAsync(new SetSettingsParams { Settings = new[] { new SetSettingParams { SettingKey = " system.flag", SettingValue = true } } });
 
             Assert.Equal("VALIDATION_FAILED", response.Error!.ErrorCode);
+            Assert.Equal("VALIDATION_FAILED", batch.Error!.ErrorCode);
         }
 
         [Fact]
