@@ -1,5 +1,6 @@
 using Microsoft.Web.WebView2.Core;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace ZaltaTor.Bridge
@@ -38,10 +39,14 @@ namespace ZaltaTor.Bridge
 
                 string scriptCall = BuildJavaScriptCall(functionName, args);
 
-                // This blocks the calling thread until the script has run. ExecuteScriptAsync
-                // completes on the WebView2 thread, so calling this from the UI thread can wait on
-                // itself.
-                _coreWebView2.ExecuteScriptAsync(scriptCall).Wait();
+                // This returns once the script has run. ExecuteScriptAsync completes through the UI
+                // thread's message loop, so the wait keeps pumping messages in a nested frame
+                // instead of blocking the thread it is called on.
+                var scriptTask = _coreWebView2.ExecuteScriptAsync(scriptCall);
+                var frame = new System.Windows.Threading.DispatcherFrame();
+                scriptTask.ContinueWith(_ => frame.Continue = false, TaskScheduler.FromCurrentSynchronizationContext());
+                System.Windows.Threading.Dispatcher.PushFrame(frame);
+                scriptTask.Wait();
                 LogService.Logger.Instance.Debug($"InvokeScript: Successfully called {functionName} id={id0}");
             }
             catch (Exception ex)
@@ -131,7 +136,8 @@ namespace ZaltaTor.Bridge
                 {
                     // Arguments become JavaScript literals. Null becomes null, strings are
                     // single-quoted and escaped, bools become lowercase true or false, and
-                    // everything else uses ToString as written.
+                    // everything else is written in the invariant culture, so a number keeps
+                    // its decimal point.
                     if (arg == null)
                     {
                         argList.Add("null");
@@ -148,7 +154,7 @@ namespace ZaltaTor.Bridge
                     }
                     else
                     {
-                        argList.Add(arg.ToString() ?? "null");
+                        argList.Add(Convert.ToString(arg, CultureInfo.InvariantCulture) ?? "null");
                     }
                 }
             }
@@ -200,7 +206,7 @@ namespace ZaltaTor.Bridge
                     }
                     else
                     {
-                        argList.Add(arg.ToString() ?? "null");
+                        argList.Add(Convert.ToString(arg, CultureInfo.InvariantCulture) ?? "null");
                     }
                 }
             }
