@@ -14,16 +14,15 @@ namespace ZaltaTor
         /// Ansi, so the app name is marshalled as a single-byte, null-terminated string.
         /// </summary>
         [DllImport("CCM.DLL", EntryPoint = "CCMInitialize", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
-        public static extern long CCMInitialize([MarshalAs(UnmanagedType.LPStr)] string lpszAppName);
+        public static extern int CCMInitialize([MarshalAs(UnmanagedType.LPStr)] string lpszAppName);
 
         [DllImport("CCM.DLL", EntryPoint = "CCMEnumerateSessions", CallingConvention = CallingConvention.StdCall)]
         public static extern int CCMEnumerateSessions(out UInt32 lpSessions, out IntPtr lppSessions);
 
         /// <summary>
-        /// Backed by long so it keeps the full width of the long returns used by the other CCM
-        /// calls.
+        /// Backed by int, the width of the native 32-bit LONG status the CCM calls return.
         /// </summary>
-        public enum CCMResult : long
+        public enum CCMResult : int
         {
             CCM_OK = 0,
             CCM_ERROR = -1
@@ -33,7 +32,7 @@ namespace ZaltaTor
         public static extern CCMResult CCMWindowSE_GetEngineMainWindow(UInt32 SessionID, out IntPtr lpMainWindow);
 
         [DllImport("CCM.DLL", EntryPoint = "CCMUninitialize", CallingConvention = CallingConvention.StdCall)]
-        public static extern long CCMUninitialize();
+        public static extern int CCMUninitialize();
 
         /// <summary>
         /// CharSet.Auto means Unicode on Windows under .NET 8.

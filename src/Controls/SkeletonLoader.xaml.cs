@@ -45,11 +45,13 @@ namespace ZaltaTor.Controls
             };
             
             // Collapsing and restoring full opacity happen only after the 300 ms fade finishes, so
-            // the control is ready to be shown again at full opacity.
+            // the control is ready to be shown again at full opacity. The finished animation is
+            // removed first; it would otherwise keep holding the opacity at zero.
             fadeOutAnimation.Completed += (_, _) =>
             {
                 _shimmerStoryboard?.Stop();
                 Visibility = Visibility.Collapsed;
+                BeginAnimation(OpacityProperty, null);
                 Opacity = 1; // Reset opacity for next time
             };
             
