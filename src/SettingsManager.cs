@@ -66,7 +66,9 @@ namespace ZaltaTor
                 return TriggerUpdateDownload();
             }
 
-            return _storage.SetSetting(key, value);
+            var settingData = _storage.SetSetting(key, value);
+            SettingChanged?.Invoke(this, new SettingChangedEventArgs { SettingKey = key, NewValue = value });
+            return settingData;
         }
 
         /// <summary>

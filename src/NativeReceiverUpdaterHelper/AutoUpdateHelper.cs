@@ -22,7 +22,8 @@ namespace NativeReceiverUpdaterHelper
             else
             {
                 // Capacity 260 matches what SettingsManager uses; the copy's return code is
-                // ignored, so an empty path can reach AdminCheckForUpdates.
+                // ignored, so an empty path can reach AdminCheckForUpdates, which then starts
+                // nothing.
                 System.Text.StringBuilder tempLoc = new System.Text.StringBuilder(string.Empty, 260);
                 NativeUpdaterHelper.CopyAUBinariesToTempLoc(tempLoc);
                 AdminCheckForUpdates(tempLoc.ToString());
@@ -59,7 +60,15 @@ namespace NativeReceiverUpdaterHelper
         {
             try
             {
-                System.Diagnostics.Process updaterAgent = new System.Diagnostics.Process();
+                // An empty path means the binaries were not copied; the bare file name would be
+                // looked up in the working directory, so no updater is started.
+                if (string.IsNullOrEmpty(tempLocPath))
+                {
+                    NativeUpdaterHelper.WriteUILog("Updater binaries were not copied to a temp folder; the updater is not started.");
+                    return;
+                }
+                // Disposing the Process releases its handle; the started updater keeps running.
+                using System.Diagnostics.Process updaterAgent = new System.Diagnostics.Process();
                 updaterAgent.StartInfo.FileName = Path.Combine(tempLocPath, Constants.UpdaterExe);
                 updaterAgent.StartInfo.Arguments = Constants.CmdLineArgsFromSystray;
                 updaterAgent.StartInfo.UseShellExecute = true;

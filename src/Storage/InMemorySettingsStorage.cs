@@ -192,13 +192,14 @@ namespace ZaltaTor.Storage
             {
                 valueStr = valueStr.Substring(0, 100) + "...";
             }
-            // The pop-up is shown after the lock is released, so a modal dialog never holds the
-            // lock; it is raised on the caller's thread and blocks it until dismissed.
-            System.Windows.MessageBox.Show(
+            // The pop-up is queued after the lock is released, so a modal dialog never holds the
+            // lock; it is shown later on the UI thread, and the caller returns without waiting
+            // for it to be dismissed.
+            System.Windows.Application.Current?.Dispatcher.BeginInvoke(() => System.Windows.MessageBox.Show(
                 $"Setting Updated:\n\nKey: {key}\nValue: {valueStr}",
                 "InMemorySettingsStorage - Testing",
                 System.Windows.MessageBoxButton.OK,
-                System.Windows.MessageBoxImage.Information);
+                System.Windows.MessageBoxImage.Information));
 
             return result;
         }

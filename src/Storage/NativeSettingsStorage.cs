@@ -172,6 +172,8 @@ namespace ZaltaTor.Storage
                 ?? new UpdateChannelSettingValueConverter();
 
             var externalState = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            // The client's per-user settings file, which holds the [WFClient] LocalIME value.
+            _iniFilePath = System.IO.Path.Combine(externalState, "ICAClient", "wfclient.ini");
             // The message id comes from RegisterWindowMessage, so it is shared with the session
             // windows that register the same name. A failed registration yields 0.
             _ctxIMEMessage = RegisterWindowMessage("WM_CTXIME_733B75EA_E059_426A_84CF_1757AD0BE406");
