@@ -65,12 +65,13 @@ namespace ZaltaTor.Services
         public void RegisterSingleton<TService>(Func<TService> factory) where TService : class
         {
             var serviceType = typeof(TService);
-            // A factory is registered after an existing instance, but Resolve checks instances
-            // first, so the old instance still wins.
+            // A factory registered after an existing or already resolved instance replaces it:
+            // the instance is dropped, so the next Resolve runs the new factory.
             if (_singletonServices.ContainsKey(serviceType) || _singletonFactories.ContainsKey(serviceType))
             {
                 Logger.Instance.Warning($"Service {serviceType.Name} is already registered as singleton. Overwriting.");
             }
+            _singletonServices.Remove(serviceType);
 
             // The stored factory is never removed after first use, so IsRegistered and
             // GetRegisteredServices also list the type under instances once it is resolved.
@@ -162,10 +163,10 @@ namespace ZaltaTor.Services
             try
             {
                 // Only "not registered" is turned into null. An InvalidOperationException thrown
-                // by a factory is also caught here and becomes null.
+                // by a registered factory reaches the caller.
                 return Resolve<TService>();
             }
-            catch (InvalidOperationException)
+            catch (InvalidOperationException) when (!IsRegistered<TService>())
             {
                 Logger.Instance.Debug($"Service {typeof(TService).Name} not found in container");
                 return null;

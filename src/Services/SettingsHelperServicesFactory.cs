@@ -20,15 +20,14 @@ namespace ZaltaTor.Services
             string? pending;
             lock (_titleLock)
             {
-                // Swap and take the pending title under one lock, so a title set at the same time
-                // is never lost or applied twice.
+                // Swap, take and apply the pending title under one lock, so a title set at the
+                // same time is never lost, applied twice or overwritten by the older pending one.
+                // The lock is reentrant, so a sink that calls SetWindowTitle cannot deadlock.
                 _windowTitleSink = sink;
                 pending = _pendingTitle;
                 _pendingTitle = null;
+                if (pending != null) sink(pending);
             }
-            // The sink is called outside the lock, so a sink that calls SetWindowTitle cannot
-            // deadlock.
-            if (pending != null) sink(pending);
         }
 
         public void SetWindowTitle(string title)
@@ -46,8 +45,8 @@ namespace ZaltaTor.Services
                     _pendingTitle = title; // apply when the sink attaches
                     return;
                 }
+                sink(title);
             }
-            sink(title);
         }
 
         public IUIDialogService CreateUIDialogService()
