@@ -10,7 +10,7 @@ using Xunit;
 namespace ZaltaTor.Tests
 {
     /// <summary>
-    /// Jobs 4 to 8: getSetting, getSettings, setSetting, setSettings and open-url through the
+    /// getSetting, getSettings, setSetting, setSettings and open-url through the
     /// controller that ServiceConfiguration builds over the provider plug-in.
     /// </summary>
     public class ControllerTests

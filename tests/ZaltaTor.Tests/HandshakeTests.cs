@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ZaltaTor.Tests
 {
-    /// <summary>Jobs 3, 9, 10 and 11: the initialize handshake and the page's other bridge calls.</summary>
+    /// <summary>The initialize handshake and the page's other bridge calls.</summary>
     public class HandshakeTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ZaltaTor.Tests
 {
-    /// <summary>Jobs 12, 13 and 14: services handed to providers, usage telemetry and crash reporting.</summary>
+    /// <summary>Services handed to providers, usage telemetry and crash reporting.</summary>
     public class ServicesTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ZaltaTor.Tests
 {
-    /// <summary>Jobs 1, 2 and 15: the start, provider loading and logging.</summary>
+    /// <summary>The start, provider loading and logging.</summary>
     public class StartTests
     {
         [Fact]
