@@ -81,10 +81,10 @@ namespace ZaltaTor.Telemetry
             // Checks run without a lock; a call that races with Dispose is stopped again by the
             // _disposed checks in EnqueueSend.
             if (!_enabled || _disposed) return;
-            EnqueueSend("settings_launch", new[]
+            EnqueueSend(SettingsTelemetryConstants.ActionSettingsLaunch, new[]
             {
-                new AnalyticsProperty { propertyName = "settings_platform", propertyValue = _platform },
-                new AnalyticsProperty { propertyName = "settings_entrypoint", propertyValue = _entryPoint }
+                new AnalyticsProperty { propertyName = SettingsTelemetryConstants.DimensionPlatform, propertyValue = _platform },
+                new AnalyticsProperty { propertyName = SettingsTelemetryConstants.DimensionEntryPoint, propertyValue = _entryPoint }
             });
         }
 
@@ -122,12 +122,12 @@ namespace ZaltaTor.Telemetry
                 changed = new Dictionary<string, string>(_pendingSettings); // snapshot, then reset
                 _pendingSettings.Clear();
             }
-            EnqueueSend("set_setting", new[]
+            EnqueueSend(SettingsTelemetryConstants.ActionSetSetting, new[]
             {
-                new AnalyticsProperty { propertyName = "settings_platform", propertyValue = _platform },
-                new AnalyticsProperty { propertyName = "settings_entrypoint", propertyValue = _entryPoint },
-                new AnalyticsProperty { propertyName = "setting_count", propertyValue = changed.Count.ToString(CultureInfo.InvariantCulture) },
-                new AnalyticsProperty { propertyName = "settings_changed", propertyValue = SerializeChanged(changed) }
+                new AnalyticsProperty { propertyName = SettingsTelemetryConstants.DimensionPlatform, propertyValue = _platform },
+                new AnalyticsProperty { propertyName = SettingsTelemetryConstants.DimensionEntryPoint, propertyValue = _entryPoint },
+                new AnalyticsProperty { propertyName = SettingsTelemetryConstants.DimensionSettingCount, propertyValue = changed.Count.ToString(CultureInfo.InvariantCulture) },
+                new AnalyticsProperty { propertyName = SettingsTelemetryConstants.DimensionSettingsChanged, propertyValue = SerializeChanged(changed) }
             });
         }
 
@@ -157,7 +157,7 @@ namespace ZaltaTor.Telemetry
                 // and one at a time. A failed send is logged inside, so the chain never faults.
                 _sendChain = _sendChain.ContinueWith(_ =>
                 {
-                    try { _gateway.LogEvent(action, props, 1, config); }
+                    try { _gateway.LogEvent(action, props, SettingsTelemetryConstants.SamplingRate, config); }
                     catch (Exception ex) { Logger.Instance.Error("Settings telemetry: send failed (" + action + "): " + ex.Message, ex); }
                 }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
             }
