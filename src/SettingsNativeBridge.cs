@@ -184,16 +184,16 @@ namespace ZaltaTor
                 {
                     // A missing level defaults to info. Matching is case-insensitive, so "ERROR"
                     // and "error" both log as errors.
-                    var level = param.Level ?? "info";
+                    var level = param.Level ?? LogConstants.INFO;
                     // The prefix separates traces from the page from native log lines.
                     var message = "[Settings] " + param.Message;
                     
                     switch (level.ToLower())
                     {
-                        case "error":
+                        case LogConstants.ERROR:
                             Logger.Instance.Error(message);
                             break;
-                        case "debug":
+                        case LogConstants.DEBUG:
                             Logger.Instance.Debug(message);
                             break;
                         // Any level other than error or debug, including one like "warn", is
