@@ -70,14 +70,13 @@ namespace ZaltaTor
 
             // Register the title sink on the settings service layer so title updates
             // requested through the services reach this window.
-            if (ZaltaTor.Services.ServiceContainer.Instance.Resolve<
-                    Obrotro.Settings.Common.Services.ISettingsHelperServicesFactory>()
+            if (ServiceContainer.Instance.Resolve<ISettingsHelperServicesFactory>()
                     is SettingsHelperServicesFactory helperFactory)
             {
                 helperFactory.AttachWindowTitleSink(ApplyWindowTitle);
             }
 
-            _webViewHost = ZaltaTor.Services.ServiceContainer.Instance.Resolve<ISettingsWebViewHost>();
+            _webViewHost = ServiceContainer.Instance.Resolve<ISettingsWebViewHost>();
             // A fatal host error closes the window, which runs the normal closing and teardown
             // path.
             _webViewHost.FatalErrorOccurred += Close;

@@ -158,7 +158,7 @@ namespace ZaltaTor
                 var errorResponse = new MultipleSettingsResponse
                 {
                     Status = 1,
-                    Error = new Obrotro.Settings.Common.Models.Responses.ErrorDetails
+                    Error = new ErrorDetails
                     {
                         ErrorCode = "INTERNAL_ERROR",
                         ErrorDescription = ex.Message

@@ -85,7 +85,7 @@ namespace ZaltaTor.Configuration
                 Logger.Instance.Info($"Loaded {providers.Count} settings provider(s) for entry point '{entryPoint}'");
                 // The loaded providers are wrapped in a single composite, kept in the order
                 // returned by the loader, which follows the configured list.
-                return new ZaltaTor.Services.CompositeSettingsProvider(providers);
+                return new CompositeSettingsProvider(providers);
             });
 
             // Usage analytics

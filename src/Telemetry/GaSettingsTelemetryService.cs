@@ -95,7 +95,7 @@ namespace ZaltaTor.Telemetry
             // A blank or whitespace-only key is dropped, not recorded under an empty name.
             if (key.Length == 0) return;
             // Truncate the key so it honours the same length rule as the serialized "settings_changed" property.
-            if (key.Length > Analytics.CtxAnalyticsConst.MAX_LENGTH) key = key.Substring(0, Analytics.CtxAnalyticsConst.MAX_LENGTH);
+            if (key.Length > CtxAnalyticsConst.MAX_LENGTH) key = key.Substring(0, CtxAnalyticsConst.MAX_LENGTH);
             var sanitized = SettingValueSanitizer.Sanitize(key, settingValue);
             // Coalesce: latest value wins per key. The batch is flushed once, on disposal
             // (settings close / app exit), so a window mutating settings live does not flood the GA stream.
@@ -138,7 +138,7 @@ namespace ZaltaTor.Telemetry
             try { json = JsonConvert.SerializeObject(changed); } catch { json = string.Empty; }
             // The JSON is cut to MAX_LENGTH characters, so a long batch can reach the event as
             // invalid, truncated JSON.
-            return json.Length > Analytics.CtxAnalyticsConst.MAX_LENGTH ? json.Substring(0, Analytics.CtxAnalyticsConst.MAX_LENGTH) : json;
+            return json.Length > CtxAnalyticsConst.MAX_LENGTH ? json.Substring(0, CtxAnalyticsConst.MAX_LENGTH) : json;
         }
 
         // Serializes all sends onto one background chain so the NOT thread-safe native AnalyticsInterface
