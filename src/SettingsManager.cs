@@ -171,22 +171,20 @@ namespace ZaltaTor
                         });
 
                         // Return success with the selected path
-                        var result2 = new { success = true, path = folderDialog.SelectedPath };
                         return new SettingData
                         {
                             SettingKey = "change-file-download-location",
-                            SettingValue = JsonConvert.SerializeObject(result2),
+                            SettingValue = JsonConvert.SerializeObject(new { success = true, path = folderDialog.SelectedPath }),
                             Enabled = isConfigurable
                         };
                     }
                     else
                     {
                         // User cancelled - return current path
-                        var result2 = new { success = false, path = currentLocation };
                         return new SettingData
                         {
                             SettingKey = "change-file-download-location",
-                            SettingValue = JsonConvert.SerializeObject(result2),
+                            SettingValue = JsonConvert.SerializeObject(new { success = false, path = currentLocation }),
                             Enabled = isConfigurable
                         };
                     }
@@ -195,11 +193,10 @@ namespace ZaltaTor
             catch (Exception)
             {
                 // Return failure on error
-                var result = new { success = false, path = "" };
                 return new SettingData
                 {
                     SettingKey = "change-file-download-location",
-                    SettingValue = JsonConvert.SerializeObject(result),
+                    SettingValue = JsonConvert.SerializeObject(new { success = false, path = "" }),
                     Enabled = false
                 };
             }

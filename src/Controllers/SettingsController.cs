@@ -75,7 +75,7 @@ public class SettingsController : ISettingsController
                 };
             }
 
-            var response = new InitializeResponse
+            return new InitializeResponse
             {
                 Status = 0,
                 Message = "Settings controller initialized successfully",
@@ -86,8 +86,6 @@ public class SettingsController : ISettingsController
                     SystemInfo = parameters.SystemInfo
                 }
             };
-
-            return response;
         }
         catch (Exception ex)
         {

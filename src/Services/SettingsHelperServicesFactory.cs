@@ -91,8 +91,7 @@ namespace ZaltaTor.Services
         {
             // This throws when no callbacks are registered; it never returns null, despite the
             // nullable return type.
-            var callbacks = ServiceContainer.Instance.Resolve<ISettingsProviderCallbacks>();
-            return callbacks;
+            return ServiceContainer.Instance.Resolve<ISettingsProviderCallbacks>();
         }
     }
 }

@@ -583,9 +583,6 @@ namespace ZaltaTor.Storage
             // Without a converter, the UI text is stored unchanged as the backend value.
             var backendValue = converter?.ConvertBack(value.ToString() ?? "") ?? value.ToString() ?? "";
 
-            const string ctxPrefLockdownProfiles = TRANSPARENT_KEY_PASSTHROUGH_CURRENT_USER_SUBKEY;
-            const string ctxPrefLockdownProfilesHKCUPref = TRANSPARENT_KEY_PASSTHROUGH_CURRENT_USER_PREFERENCES_SUBKEY;
-
             // These ids are what running sessions receive. Any backend value other than "local" or
             // "remote", including an empty string, is sent as the fullscreen-only model (3).
             uint settingType = backendValue switch
@@ -602,10 +599,10 @@ namespace ZaltaTor.Storage
                 // Fallback priority: GPO -> HKLM Lockdown -> HKCU Debug Lockdown -> HKCU Preferences -> Hardcoded default (Fullscreen)
 
                 // Clear HKCU Debug Lockdown value to allow fallback to Preferences
-                SetRegistryValue(Microsoft.Win32.Registry.CurrentUser, ctxPrefLockdownProfiles, "TransparentKeyPassthrough", string.Empty);
+                SetRegistryValue(Microsoft.Win32.Registry.CurrentUser, TRANSPARENT_KEY_PASSTHROUGH_CURRENT_USER_SUBKEY, "TransparentKeyPassthrough", string.Empty);
                 // This is the value that GetKeyboardShortcutsSetting reaches at step 4 when
                 // neither policy nor the machine Lockdown key has a value.
-                SetRegistryValue(Microsoft.Win32.Registry.CurrentUser, ctxPrefLockdownProfilesHKCUPref, "TransparentKeyPassthrough", backendValue);
+                SetRegistryValue(Microsoft.Win32.Registry.CurrentUser, TRANSPARENT_KEY_PASSTHROUGH_CURRENT_USER_PREFERENCES_SUBKEY, "TransparentKeyPassthrough", backendValue);
 
                 // Running sessions are told of the change only after both registry writes have
                 // succeeded, because an exception in either skips this call.
@@ -2127,8 +2124,7 @@ namespace ZaltaTor.Storage
                             continue;
                         }
 
-                        var parentWindow = engineMainWnd;
-                        if (parentWindow == IntPtr.Zero)
+                        if (engineMainWnd == IntPtr.Zero)
                         {
                             continue;
                         }
@@ -2139,7 +2135,7 @@ namespace ZaltaTor.Storage
                             continue;
                         }
 
-                        NotifySessionWindow(parentWindow, settingType, className);
+                        NotifySessionWindow(engineMainWnd, settingType, className);
                     }
                     catch
                     {
