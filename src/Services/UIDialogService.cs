@@ -100,13 +100,13 @@ namespace ZaltaTor.Services
                             return (true, openFileDialog.FileNames);
                         }
 
-                        return (false, (string[]?)null);
+                        return (false, null);
                     }
                 }
                 catch (Exception ex)
                 {
                     LogService.Logger.Instance.Error($"Error showing open file dialog: {ex.Message}");
-                    return (false, (string[]?)null);
+                    return (false, null);
                 }
             });
         }
@@ -147,13 +147,13 @@ namespace ZaltaTor.Services
                             return (true, saveFileDialog.FileName);
                         }
 
-                        return (false, (string?)null);
+                        return (false, null);
                     }
                 }
                 catch (Exception ex)
                 {
                     LogService.Logger.Instance.Error($"Error showing save file dialog: {ex.Message}");
-                    return (false, (string?)null);
+                    return (false, null);
                 }
             });
         }
