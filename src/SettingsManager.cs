@@ -3,7 +3,7 @@ using System.Text;
 using NativeReceiverUpdaterHelper;
 using Newtonsoft.Json;
 using ZaltaTor.Models;
-using ZaltaTor.Models.Responses;
+using Obrotro.Settings.Common.Models.Responses;
 using ZaltaTor.Storage;
 
 namespace ZaltaTor

@@ -1,4 +1,4 @@
-using ZaltaTor.Models.Responses;
+using Obrotro.Settings.Common.Models.Responses;
 
 namespace ZaltaTor.Storage
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ZaltaTor.Models.Responses;
+using Obrotro.Settings.Common.Models.Responses;
 
 namespace ZaltaTor.Storage
 {

@@ -3,7 +3,7 @@ using CtxUtils.CLI;
 using Citrix.DeliveryServices.Clients.AuthManager;
 using Citrix.Settings.Handlers;
 using ZaltaTor.Helpers;
-using ZaltaTor.Models.Responses;
+using Obrotro.Settings.Common.Models.Responses;
 using LibGacsClientService.Net;
 using Microsoft.Win32;
 using Newtonsoft.Json;
