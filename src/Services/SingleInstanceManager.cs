@@ -21,7 +21,7 @@ namespace ZaltaTor.Services
         private readonly string _mutexName;
         private readonly SettingsEntryPoint _entryPoint;
         /// <summary>
-        /// WM_SHOW_WINDOW is not used in the code shown here.
+        /// WM_SHOW_WINDOW is not used by this class.
         /// </summary>
         private const int WM_SHOW_WINDOW = 0x8001;
         private bool _ownsMutex;
